@@ -1,0 +1,16 @@
+namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
+{
+    /// <summary>
+    /// 定制版账套信息访问类【强制层1】
+    /// </summary>
+    public class KISOEMAcctInfoData : Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI.BaseAcctInfoData, IAcctInfoData
+    {
+        /// <summary>
+        /// 构造函数
+        /// </summary>
+        /// <param name="productID"></param>
+        public KISOEMAcctInfoData(string productID)
+            : base(productID)
+        { }
+    }
+}
