@@ -1,5 +1,4 @@
 using System;
-using Kingdee.DRAVEZA.MobAppSer.Core;
 
 namespace Kingdee.DRAVEZA.MobAppSer.Buz
 {

@@ -91,7 +91,7 @@ namespace Kingdee.DRAVEZA.MobWeb.CoverInstallInitia {
             }
             else {
                 bool resolvedFlag = false;
-                string ueMasterDBConnectionStr = UEHelper.GetUEMasterDBConnectionStr(ref resolvedFlag);
+                string ueMasterDBConnectionStr = UEHelper.GetUEMasterDBConnectionStr(out resolvedFlag);
                 publicDBCnnString = UEHelper.GetUEPublicConnectionStr(ueMasterDBConnectionStr);
                 FileOperatorDAL.WriteTxtFile(baseDir + "\\" + UE_PUBLICDB_CONNSTRING_FILE_NAME, publicDBCnnString);
             }
