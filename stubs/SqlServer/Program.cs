@@ -82,6 +82,11 @@ namespace SqlServerStandIn
         private int m_PacketSize = 4096;
         private byte[] m_TdsVersion = { 0x74, 0x00, 0x00, 0x04 };
 
+        /// <summary>
+        /// TDS types of the columns of the result set being sent.
+        /// </summary>
+        private byte[] m_ColumnTypes;
+
         public Session(TcpClient client)
         {
             m_Client = client;
@@ -339,10 +344,7 @@ namespace SqlServerStandIn
             command.CommandText = TSql.Translate(statement);
             foreach (KeyValuePair<string, object> parameter in parameters)
             {
-                if (command.CommandText.Contains(parameter.Key, StringComparison.OrdinalIgnoreCase))
-                {
-                    command.Parameters.AddWithValue(parameter.Key, parameter.Value ?? DBNull.Value);
-                }
+                command.Parameters.AddWithValue(parameter.Key, parameter.Value ?? DBNull.Value);
             }
             using SqliteDataReader reader = command.ExecuteReader();
             if (tokens == null)
@@ -396,8 +398,6 @@ namespace SqlServerStandIn
             }
             return writer.ToArray();
         }
-
-        private byte[] m_ColumnTypes;
 
         private byte[] Row(object[] row)
         {
