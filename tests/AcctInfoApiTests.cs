@@ -20,7 +20,7 @@ namespace Tests
             int status;
             JObject request = new JObject(new JProperty("ProductID", productId), new JProperty("AuJSon", new JObject(new JProperty("OpenID", openId))),
                 new JProperty("BizJSon", new JObject(new JProperty("UserName", userName), new JProperty("PassWord", password), new JProperty("Data", data == null ? null : JToken.FromObject(data)))));
-            string json = Program.Dispatch("POST", "/AcctInfo/" + method, request.ToString(), out status);
+            string json = Program.Dispatch("/AcctInfo/" + method, request.ToString(), out status);
             Assert.Equal(200, status);
             return JObject.Parse(json);
         }
@@ -112,9 +112,9 @@ namespace Tests
         {
             Assert.Equal("201", (string)Post("GetAcctInfoList", "S9S999S999", "o1", "manager", "secret")["Result"]);
             int status;
-            Program.Dispatch("POST", "/Nothing/GetAcctInfoList", "{}", out status);
+            Program.Dispatch("/Nothing/GetAcctInfoList", "{}", out status);
             Assert.Equal(404, status);
-            Program.Dispatch("POST", "/AcctInfo/InitiaConfig", "{}", out status);
+            Program.Dispatch("/AcctInfo/InitiaConfig", "{}", out status);
             Assert.Equal(404, status);
         }
     }

@@ -35,7 +35,7 @@ namespace Kingdee.DRAVEZA.MobWeb.ApiHost
                         body = reader.ReadToEnd();
                     }
                     int statusCode;
-                    string json = Dispatch(context.Request.HttpMethod, context.Request.Url.AbsolutePath, body, out statusCode);
+                    string json = Dispatch(context.Request.Url.AbsolutePath, body, out statusCode);
                     byte[] bytes = Encoding.UTF8.GetBytes(json);
                     context.Response.StatusCode = statusCode;
                     context.Response.ContentType = "application/json; charset=utf-8";
@@ -53,12 +53,11 @@ namespace Kingdee.DRAVEZA.MobWeb.ApiHost
         /// <summary>
         /// Finds {Controller}Controller and its method, sets the request on it and calls it.
         /// </summary>
-        /// <param name="httpMethod">HTTP 方法（只接受 POST）</param>
         /// <param name="path">/{Controller}/{Method}</param>
         /// <param name="body">请求 JSON：ProductID、AuJSon、BizJSon</param>
         /// <param name="statusCode">HTTP 状态码</param>
         /// <returns>返回的 JSON 文本</returns>
-        public static string Dispatch(string httpMethod, string path, string body, out int statusCode)
+        public static string Dispatch(string path, string body, out int statusCode)
         {
             string[] parts = path.Trim('/').Split('/');
             Type controllerType = parts.Length == 2 ? typeof(AcctInfoController).Assembly.GetType(typeof(AcctInfoController).Namespace + "." + parts[0] + "Controller", false, true) : null;
@@ -67,11 +66,6 @@ namespace Kingdee.DRAVEZA.MobWeb.ApiHost
             if (method == null || method.ReturnType != typeof(ResponseJSon))
             {
                 statusCode = 404;
-                return "";
-            }
-            if (httpMethod != "POST")
-            {
-                statusCode = 405;
                 return "";
             }
             JObject request = JObject.Parse(body);
