@@ -49,7 +49,16 @@ namespace SqlServerStandIn
         /// </summary>
         public static string FindDatabase(string name)
         {
-            return Directory.GetFiles(m_DataDir, "*.db").FirstOrDefault(f => string.Equals(Path.GetFileNameWithoutExtension(f), name, StringComparison.OrdinalIgnoreCase));
+            string found = DatabaseNames().FirstOrDefault(n => string.Equals(n, name, StringComparison.OrdinalIgnoreCase));
+            return found == null ? null : Path.Combine(m_DataDir, found + ".db");
+        }
+
+        /// <summary>
+        /// The names of the databases that exist.
+        /// </summary>
+        public static IEnumerable<string> DatabaseNames()
+        {
+            return Directory.GetFiles(m_DataDir, "*.db").Select(Path.GetFileNameWithoutExtension);
         }
     }
 
@@ -683,7 +692,7 @@ namespace SqlServerStandIn
             code = Regex.Replace(code, @"\(\s*MAX\s*\)", "", RegexOptions.IgnoreCase);
             code = Regex.Replace(code, @"\bsysobjects\b", "(SELECT name, CASE type WHEN 'table' THEN 'U' WHEN 'view' THEN 'V' ELSE 'X' END AS xtype FROM sqlite_master) AS sysobjects", RegexOptions.IgnoreCase);
             return Regex.Replace(code, @"\bmaster\s*\.\s*(dbo)?\s*\.\s*sysdatabases\b", match =>
-                "(SELECT column1 AS name FROM (VALUES " + string.Join(",", Directory.GetFiles(Program.m_DataDir, "*.db").Select(f => "('" + Path.GetFileNameWithoutExtension(f).Replace("'", "''") + "')")) + ")) AS sysdatabases", RegexOptions.IgnoreCase);
+                "(SELECT column1 AS name FROM (VALUES " + string.Join(",", Program.DatabaseNames().Select(n => "('" + n.Replace("'", "''") + "')")) + ")) AS sysdatabases", RegexOptions.IgnoreCase);
         }
     }
 }
