@@ -48,9 +48,13 @@ namespace Tests
         }
 
         [Fact]
-        public void AUserWithoutStoredPasswordPassesWithAnyPassword()
+        public void AUserWithoutStoredPasswordPassesOnlyWithAnEmptyPassword()
         {
-            Assert.Equal(new[] { "账套B" }, Names(Post("GetAcctInfoList", "S1S006S001", "o1", "guest", "anything")));
+            Assert.Empty(Names(Post("GetAcctInfoList", "S1S006S001", "o1", "guest", "anything")));
+            Assert.Equal(new[] { "账套B" }, Names(Post("GetAcctInfoList", "S1S006S001", "o1", "guest", "")));
+            Assert.Empty(Names(Post("GetAcctInfoList", "S1S003S004", "o1", "guest", "anything")));
+            Assert.Equal("201", (string)Post("GetAcctInfoListNoOpenID", "S1S003S004", "o1", "guest", "anything")["Result"]);
+            Assert.Equal(new[] { "商贸C" }, Names(Post("GetAcctInfoListNoOpenID", "S1S003S004", "o1", "guest", "")));
         }
 
         [Fact]
@@ -67,8 +71,8 @@ namespace Tests
         public void GetAcctInfoListNoOpenIDLeavesOutBoundLedgersAndRefusesAWrongPassword()
         {
             Post("UpdateAcctInfoList", "S1S006S001", "o1", "guest", "", new[] { Binding("", "2", "18", "guest", "1") });
-            Assert.Empty(Names(Post("GetAcctInfoListNoOpenID", "S1S006S001", "o1", "guest", "x")));
-            Assert.Equal(new[] { "账套B" }, Names(Post("GetAcctInfoListNoOpenID", "S1S006S001", "o2", "guest", "x")));
+            Assert.Empty(Names(Post("GetAcctInfoListNoOpenID", "S1S006S001", "o1", "guest", "")));
+            Assert.Equal(new[] { "账套B" }, Names(Post("GetAcctInfoListNoOpenID", "S1S006S001", "o2", "guest", "")));
 
             JObject response = Post("GetAcctInfoListNoOpenID", "S1S006S001", "o1", "manager", "wrong");
             Assert.Equal("201", (string)response["Result"]);

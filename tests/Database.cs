@@ -134,6 +134,7 @@ namespace Tests
                 Exec(Ledger("LedgerB"), "INSERT INTO t_user VALUES (17, @p0, @p1)", "manager", Sid("other"));
                 Exec(Ledger("LedgerB"), "INSERT INTO t_user VALUES (18, @p0, NULL)", "guest");
                 Exec(Ledger("LedgerC"), "INSERT INTO t_user VALUES (19, @p0, @p1)", "manager", Sid("secret"));
+                Exec(Ledger("LedgerC"), "INSERT INTO t_user VALUES (20, @p0, NULL)", "guest");
                 m_Ready = true;
             }
             foreach (string publicDB in new[] { AcctCtl, AcctCommerce, AcctOEM })

@@ -12,9 +12,9 @@ namespace Tests
         {
             Database.Create("AcctCtl");
             Database.Exec(Database.AcctCtl, "DROP TABLE IF EXISTS t_op_OpenUser");
-            Assert.Equal("覆盖数据库完成！", Database.RunInstaller("S1S006S001"));
+            Assert.Equal("产品Id:S1S006S001" + Environment.NewLine + "覆盖数据库完成！" + Environment.NewLine, Database.RunInstaller("S1S006S001"));
             Database.Exec(Database.AcctCtl, "INSERT INTO t_op_OpenUser(FOpenID, FAcctID, FUserID, FUserName, FIsDefault) VALUES (@p0, 1, 16, @p1, 1)", "kept", "manager");
-            Assert.Equal("覆盖数据库完成！", Database.RunInstaller("S1S006S001"));
+            Assert.Equal("产品Id:S1S006S001" + Environment.NewLine + "覆盖数据库完成！" + Environment.NewLine, Database.RunInstaller("S1S006S001"));
             Assert.Equal(1, Database.Query(Database.AcctCtl, "SELECT FID FROM t_op_OpenUser WHERE FOpenID = 'kept'").Rows.Count);
         }
 
@@ -23,7 +23,7 @@ namespace Tests
         {
             Database.Create("AcctOEM");
             Database.Exec(Database.AcctOEM, "DROP TABLE IF EXISTS t_op_OpenUser");
-            Assert.Equal("覆盖数据库完成！", Database.RunInstaller(""));
+            Assert.Equal("覆盖数据库完成！" + Environment.NewLine, Database.RunInstaller(""));
             Assert.Equal(0, Database.Query(Database.AcctOEM, "SELECT FID FROM t_op_OpenUser").Rows.Count);
         }
 

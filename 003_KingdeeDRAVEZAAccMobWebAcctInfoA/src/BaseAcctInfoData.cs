@@ -135,11 +135,11 @@ namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
                 Object SID = GetSID(password);
 
                 string filterSql = " and FName = @FName ";
-                string filterPswSql = string.Format(" and (FSID = @FSID OR ISNULL(FSID, '') = '') ");
+                string filterPswSql = string.IsNullOrEmpty(password) ? string.Format(" and (FSID = @FSID OR ISNULL(FSID, '') = '') ") : " and FSID = @FSID ";
 
                 foreach (AcctInfoData acctInfoItem in publicDataList)
                 {
-                    string dbCnnStr = string.Format("Integrated Security=SSPI;Data Source=localhost;Initial Catalog={0}", acctInfoItem.DBName);
+                    string dbCnnStr = GetBizDBCnnString(acctInfoItem.DBName);
                     using (SqlConnection cnn = new SqlConnection(dbCnnStr))
                     {
                         cnn.Open();
@@ -216,11 +216,11 @@ namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
                 Object SID = GetSID(password);
 
                 string filterSql = " and FName = @FName ";
-                string filterPswSql = string.Format(" and (FSID = @FSID OR ISNULL(FSID, '') = '') ");
+                string filterPswSql = string.IsNullOrEmpty(password) ? string.Format(" and (FSID = @FSID OR ISNULL(FSID, '') = '') ") : " and FSID = @FSID ";
 
                 foreach (string dbName in publicDataList)
                 {
-                    string dbCnnStr = string.Format("Integrated Security=SSPI;Data Source=localhost;Initial Catalog={0}", dbName);
+                    string dbCnnStr = GetBizDBCnnString(dbName);
                     using (SqlConnection cnn = new SqlConnection(dbCnnStr))
                     {
                         cnn.Open();
@@ -318,11 +318,11 @@ namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
                 Object SID = GetSID(password);
 
                 string filterSql = " and FName = @FName ";
-                string filterPswSql = string.Format(" and (FSID = @FSID OR ISNULL(FSID, '') = '') ");
+                string filterPswSql = string.IsNullOrEmpty(password) ? string.Format(" and (FSID = @FSID OR ISNULL(FSID, '') = '') ") : " and FSID = @FSID ";
 
                 foreach (AcctInfoData acctInfoItem in publicDataList)
                 {
-                    string dbCnnStr = string.Format("Integrated Security=SSPI;Data Source=localhost;Initial Catalog={0}", acctInfoItem.DBName);
+                    string dbCnnStr = GetBizDBCnnString(acctInfoItem.DBName);
                     using (SqlConnection cnn = new SqlConnection(dbCnnStr))
                     {
                         cnn.Open();
@@ -414,7 +414,7 @@ namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
                 SQLDBHelper helperTemp = null;
                 foreach (AcctInfoData acctInfoItem in publicDataList)
                 {
-                    string dbCnnStr = string.Format("Integrated Security=SSPI;Data Source=localhost;Initial Catalog={0}", acctInfoItem.DBName);
+                    string dbCnnStr = GetBizDBCnnString(acctInfoItem.DBName);
                     helperTemp = new SQLDBHelper(dbCnnStr);
                     string sqlTextT = string.Format("SELECT FUserID,FName FROM t_user WHERE 1=1 and FUserID = '{0}'", EscapeSqlText(acctInfoItem.UserID));
                     DataTable dtTemp = helperTemp.QueryToDataTable(sqlTextT);
@@ -457,7 +457,7 @@ namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
                             IF NOT EXISTS(SELECT 'X' FROM t_op_OpenUser WHERE FID = '{4}' Or (FOpenID = '{0}' and FAcctID = '{1}' and FUserID = '{2}'))
                                 INSERT INTO t_op_OpenUser(FOpenID, FAcctID, FUserID, FUserName,FIsDefault) VALUES('{0}','{1}','{2}',N'{3}','{5}')
                             ELSE
-                                UPDATE t_op_OpenUser SET FOpenID = '{0}', FAcctID = '{1}', FUserID = '{2}', FUserName = N'{3}',FIsDefault='{5}' WHERE FID = '{4}' "
+                                UPDATE t_op_OpenUser SET FOpenID = '{0}', FAcctID = '{1}', FUserID = '{2}', FUserName = N'{3}',FIsDefault='{5}' WHERE FID = '{4}' Or (FOpenID = '{0}' and FAcctID = '{1}' and FUserID = '{2}') "
                                     , EscapeSqlText(openID), EscapeSqlText(item.AcctID), EscapeSqlText(item.UserID), EscapeSqlText(item.UserName), EscapeSqlText(item.ID), EscapeSqlText(item.IsDefault));
                     help.ExecuteSQL(sqlString);
                 }

@@ -93,9 +93,9 @@ namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
                 // The password is turned into its stored form once and reused for every ledger.
                 object sID = GetSID(password);
                 string strWhereUser = " and FName = @FName ";
-                // A row with an empty or NULL FSID matches any password, so a user with no stored
-                // password passes with any input.
-                string strWhereUserPwd = string.Format(" and (FSID = @FSID OR ISNULL(FSID, '') = '') ");
+                // A row with an empty or NULL FSID, a user with no stored password, matches only an
+                // empty password.
+                string strWhereUserPwd = string.IsNullOrEmpty(password) ? string.Format(" and (FSID = @FSID OR ISNULL(FSID, '') = '') ") : " and FSID = @FSID ";
 
                 foreach (AcctInfoData item in acctDataList)
                 {
@@ -204,7 +204,7 @@ namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
 
                 object sID = GetSID(password);
                 string strWhereUser = " and FName = @FName ";
-                string strWhereUserPwd = string.Format(" and (FSID = @FSID OR ISNULL(FSID, '') = '') ");
+                string strWhereUserPwd = string.IsNullOrEmpty(password) ? string.Format(" and (FSID = @FSID OR ISNULL(FSID, '') = '') ") : " and FSID = @FSID ";
 
                 foreach (string acctDBName in listDBName)
                 {
@@ -334,7 +334,7 @@ namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
 
                 object sID = GetSID(password);
                 string strWhereUser = " and FName = @FName ";
-                string strWhereUserPwd = string.Format(" and (FSID = @FSID OR ISNULL(FSID, '') = '') ");
+                string strWhereUserPwd = string.IsNullOrEmpty(password) ? string.Format(" and (FSID = @FSID OR ISNULL(FSID, '') = '') ") : " and FSID = @FSID ";
 
                 foreach (AcctInfoData item in acctDataList)
                 {

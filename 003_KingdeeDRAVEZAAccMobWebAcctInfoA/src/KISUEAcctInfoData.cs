@@ -65,11 +65,11 @@ namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
                     return acctInfoDataList;
                 }
 
-                // Same matching rule as the KIC version: an empty stored FSID accepts any
-                // password.
+                // Same matching rule as the KIC version: an empty stored FSID accepts only an
+                // empty password.
                 object sID = GetSID(password);
                 string strWhereUser = " and FName = @FName ";
-                string strWhereUserPwd = string.Format(" and (FSID = @FSID OR ISNULL(FSID, '') = '') ");
+                string strWhereUserPwd = string.IsNullOrEmpty(password) ? string.Format(" and (FSID = @FSID OR ISNULL(FSID, '') = '') ") : " and FSID = @FSID ";
 
                 foreach (AcctInfoData item in acctDataList)
                 {
@@ -141,7 +141,7 @@ namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
 
                 object sID = GetSID(password);
                 string strWhereUser = " and FName = @FName ";
-                string strWhereUserPwd = string.Format(" and (FSID = @FSID OR ISNULL(FSID, '') = '') ");
+                string strWhereUserPwd = string.IsNullOrEmpty(password) ? string.Format(" and (FSID = @FSID OR ISNULL(FSID, '') = '') ") : " and FSID = @FSID ";
 
                 foreach (UEAcctItemEntity item in listAcctInfor)
                 {
@@ -269,7 +269,7 @@ namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
 
                 object sID = GetSID(password);
                 string strWhereUser = " and FName = @FName ";
-                string strWhereUserPwd = string.Format(" and (FSID = @FSID OR ISNULL(FSID, '') = '') ");
+                string strWhereUserPwd = string.IsNullOrEmpty(password) ? string.Format(" and (FSID = @FSID OR ISNULL(FSID, '') = '') ") : " and FSID = @FSID ";
 
                 foreach (AcctInfoData item in acctDataList)
                 {
@@ -385,9 +385,9 @@ namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
                 foreach (AcctInfoData item in acctDataList)
                 {
                     sqlDBHelperAccount = new SQLDBHelper(item.DBCnnStr);
-                    // UserID comes from t_op_OpenUser and is placed in the SQL without escaping.
-                    string sqlstr = string.Format("SELECT FUserID,FName FROM t_user WHERE 1=1 and FUserID = '{0}'", item.UserID);
-                    DataTable userdt = sqlDBHelperAccount.QueryToDataTable(sqlstr);
+                    // UserID comes from t_op_OpenUser and is bound as a parameter.
+                    string sqlstr = "SELECT FUserID,FName FROM t_user WHERE 1=1 and FUserID = @FUserID";
+                    DataTable userdt = sqlDBHelperAccount.QueryToDataTable(sqlstr, new SqlParameter("@FUserID", item.UserID));
                     // A link whose user has been removed from the ledger is left out of the
                     // result, but stays in t_op_OpenUser.
                     if (userdt != null && userdt.Rows.Count > 0)
@@ -426,14 +426,13 @@ namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
                 foreach (AcctInfoData item in sourceAcctInfoDataList)
                 {
                     // A row counts as existing if its FID matches, or if its openID, ledger and
-                    // user match. The UPDATE, though, targets only by FID, so an item with an
-                    // empty ID that matches an existing row by openID, ledger and user is neither
-                    // inserted nor updated.
+                    // user match; the UPDATE targets the same rows, so an item with an empty ID
+                    // updates the row it matches.
                     strSQL = string.Format(@"
                             IF NOT EXISTS(SELECT 'X' FROM t_op_OpenUser WHERE FID = '{4}' Or (FOpenID = '{0}' and FAcctID = '{1}' and FUserID = '{2}'))
                                 INSERT INTO t_op_OpenUser(FOpenID, FAcctID, FUserID, FUserName,FIsDefault) VALUES('{0}','{1}','{2}',N'{3}','{5}')
                             ELSE
-                                UPDATE t_op_OpenUser SET FOpenID = '{0}', FAcctID = '{1}', FUserID = '{2}', FUserName = N'{3}',FIsDefault='{5}' WHERE FID = '{4}' ", EscapeSqlLiteral(openID), EscapeSqlLiteral(item.AcctID), EscapeSqlLiteral(item.UserID), EscapeSqlLiteral(item.UserName), EscapeSqlLiteral(item.ID), EscapeSqlLiteral(item.IsDefault));
+                                UPDATE t_op_OpenUser SET FOpenID = '{0}', FAcctID = '{1}', FUserID = '{2}', FUserName = N'{3}',FIsDefault='{5}' WHERE FID = '{4}' Or (FOpenID = '{0}' and FAcctID = '{1}' and FUserID = '{2}') ", EscapeSqlLiteral(openID), EscapeSqlLiteral(item.AcctID), EscapeSqlLiteral(item.UserID), EscapeSqlLiteral(item.UserName), EscapeSqlLiteral(item.ID), EscapeSqlLiteral(item.IsDefault));
                     // Each statement runs on its own with no transaction. A failure part way
                     // through leaves the defaults cleared and only some items saved.
                     sqlDBHelper.ExecuteSQL(strSQL);

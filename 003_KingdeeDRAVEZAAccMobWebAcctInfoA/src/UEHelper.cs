@@ -16,8 +16,8 @@ namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
         //定义组件
         public static AcctMgr ACCTMGR = new AcctMgr();
         /// <summary>
-        /// A process-wide cache of the ledger list. It is filled once and never refreshed, and
-        /// access to it is not synchronized.
+        /// A process-wide cache of the ledger list. It is set only with a filled table, after the
+        /// first fetch that succeeds, and never refreshed.
         /// </summary>
         private static DataTable m_AcctInforTable;              //账套表
 
@@ -33,18 +33,20 @@ namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
                 // Once the table exists, even if it is empty, it is never filled again.
                 if (m_AcctInforTable == null)
                 {
-                    m_AcctInforTable = new DataTable();
-                    // The table is created before the fetch, so if the fetch throws, an empty
-                    // table stays cached and later calls see no ledgers.
+                    // The table is cached only after the fetch succeeds; if the fetch throws, the
+                    // error goes to the caller and the next call fetches again.
+                    DataTable acctInforTable = new DataTable();
                     rs = ACCTMGR.GetAccountList();	//集团中心库所有账套信息
                     if (rs != null)
                     {
-                        sda.Fill(m_AcctInforTable, rs);
+                        sda.Fill(acctInforTable, rs);
                     }
+                    m_AcctInforTable = acctInforTable;
                 }
             }
             catch
             {
+                throw;
             }
             finally
             {
@@ -198,8 +200,8 @@ namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
             }
 
             UEAcctItemEntity acctItem = null;
-            // This relies on FillAcctsTable always leaving the table non-null. An empty table
-            // gives an empty list.
+            // FillAcctsTable either leaves the table non-null or throws. An empty table gives an
+            // empty list.
             foreach (DataRow drItem in m_AcctInforTable.Rows)
             {
                 acctItem = InitiaAccountItem(drItem);

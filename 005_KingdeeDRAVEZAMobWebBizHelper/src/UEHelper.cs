@@ -26,8 +26,9 @@ namespace Kingdee.DRAVEZA.MobWeb.BizHelper
 
         #region 账套信息抽象为账套信息集合（DataTable），用于后续其他操作
         /// <summary>
-        /// Fills the shared ledger table once per process from the ledger manager's recordset.
-        /// Errors are reported through errMsg instead of being thrown.
+        /// Fills the shared ledger table once per process, at the first call that succeeds, from
+        /// the ledger manager's recordset. Errors are reported through errMsg instead of being
+        /// thrown.
         /// </summary>
         public static void FillAcctsTable(out string errMsg)
         {
@@ -37,14 +38,15 @@ namespace Kingdee.DRAVEZA.MobWeb.BizHelper
             Recordset rs = null;
             try
             {
-                // The table is assigned before the list is read, so a failed read still leaves a
-                // non-null empty table and later calls never retry the fill.
+                // The table is assigned only after the list is read, so a failed read leaves it
+                // null and the next call tries the fill again.
                 if (m_AcctInforTable == null)
                 {
-                    m_AcctInforTable = new DataTable();
+                    DataTable acctInforTable = new DataTable();
                     rs = ACCTMGR.GetAccountList();
                     if (rs != null)
-                        dataAdapter.Fill(m_AcctInforTable, rs);
+                        dataAdapter.Fill(acctInforTable, rs);
+                    m_AcctInforTable = acctInforTable;
                 }
             }
             catch (Exception e)
@@ -84,9 +86,9 @@ namespace Kingdee.DRAVEZA.MobWeb.BizHelper
             string errMsg = "";
             if (m_AcctInforTable == null)
                 FillAcctsTable(out errMsg);
-            // If the first fill failed, the table is left empty but not null, so the loop finds
-            // nothing and the result is an empty string; the error text from the fill is not
-            // returned to the caller.
+            // If the fill failed, its error text is thrown to the caller.
+            if (errMsg != "")
+                throw new Exception(errMsg);
             foreach (DataRow datarow in m_AcctInforTable.Rows)
             {
                 if (datarow["FDBName"].ToString().Equals(acctDBName, StringComparison.CurrentCultureIgnoreCase))
@@ -133,6 +135,8 @@ namespace Kingdee.DRAVEZA.MobWeb.BizHelper
 
             if (m_AcctInforTable == null)
                 FillAcctsTable(out errMsg);
+            if (errMsg != "")
+                throw new Exception(errMsg);
 
             if (m_AcctInforTable != null && m_AcctInforTable.Rows.Count > 0)
             {
@@ -224,6 +228,8 @@ namespace Kingdee.DRAVEZA.MobWeb.BizHelper
             {
                 FillAcctsTable(out errMsg);
             }
+            if (m_AcctInforTable == null)
+                return AcctInforAcctItemList;
             acctItem = null;
             foreach (DataRow rowItem in m_AcctInforTable.Rows)
             {

@@ -125,9 +125,8 @@ namespace Kingdee.DRAVEZA.MobWeb.CoverInstallInitia {
         /// 在根目录下保存安装初始化日志
         /// </summary>
         public static void WriteLog(string baseDir, string errMsg) {
-            // Passing false to WriteFile means each call may replace the log rather than add to
-            // it.
-            FileOperatorDAL.WriteFile(baseDir + @"\" + LOG_INSTALL_FILENAME, errMsg, false);
+            // Passing true to WriteFile adds each entry to the log as a line of its own.
+            FileOperatorDAL.WriteFile(baseDir + @"\" + LOG_INSTALL_FILENAME, errMsg + Environment.NewLine, true);
         }
         #endregion
     }

@@ -30,13 +30,15 @@ namespace Kingdee.DRAVEZA.MobWeb.Utility
         /// 执行查询，返回结果表
         /// </summary>
         /// <param name="sql">查询语句</param>
+        /// <param name="parameters">查询参数</param>
         /// <returns>结果表</returns>
-        public DataTable QueryToDataTable(string sql)
+        public DataTable QueryToDataTable(string sql, params SqlParameter[] parameters)
         {
             DataTable dt = new DataTable();
             using (SqlConnection cnn = new SqlConnection(m_CnnStr))
             {
                 SqlDataAdapter adapter = new SqlDataAdapter(sql, cnn);
+                adapter.SelectCommand.Parameters.AddRange(parameters);
                 adapter.Fill(dt);
             }
             return dt;
