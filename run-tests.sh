@@ -13,10 +13,13 @@ if [ -n "$missing" ]; then
 fi
 dotnet build Backend.slnx
 . stubs/start.sh
-export DISPLAY="${DISPLAY:-:99}"
-if [ ! -e "/tmp/.X11-unix/X${DISPLAY#:}" ]; then
-    Xvfb "$DISPLAY" -screen 0 1024x768x24 > /dev/null 2>&1 &
-    for i in $(seq 50); do [ -e "/tmp/.X11-unix/X${DISPLAY#:}" ] && break; sleep 0.2; done
+# A display that answers is used as it is; else Xvfb starts on a free display number
+# (a socket left behind by an ended server does not count).
+if ! xdotool getdisplaygeometry > /dev/null 2>&1; then
+    rm -f run/display
+    Xvfb -displayfd 3 -screen 0 1024x768x24 3> run/display > /dev/null 2>&1 &
+    for i in $(seq 50); do [ -s run/display ] && break; sleep 0.2; done
+    export DISPLAY=":$(cat run/display)"
 fi
 packages="$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')"
 status=0
