@@ -135,7 +135,7 @@ namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
                 Object SID = GetSID(password);
 
                 string filterSql = " and FName = @FName ";
-                string filterPswSql = string.IsNullOrEmpty(password) ? string.Format(" and (FSID = @FSID OR ISNULL(FSID, '') = '') ") : " and FSID = @FSID ";
+                string filterPswSql = GetPswFilterSql(password);
 
                 foreach (AcctInfoData acctInfoItem in publicDataList)
                 {
@@ -216,7 +216,7 @@ namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
                 Object SID = GetSID(password);
 
                 string filterSql = " and FName = @FName ";
-                string filterPswSql = string.IsNullOrEmpty(password) ? string.Format(" and (FSID = @FSID OR ISNULL(FSID, '') = '') ") : " and FSID = @FSID ";
+                string filterPswSql = GetPswFilterSql(password);
 
                 foreach (string dbName in publicDataList)
                 {
@@ -318,7 +318,7 @@ namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
                 Object SID = GetSID(password);
 
                 string filterSql = " and FName = @FName ";
-                string filterPswSql = string.IsNullOrEmpty(password) ? string.Format(" and (FSID = @FSID OR ISNULL(FSID, '') = '') ") : " and FSID = @FSID ";
+                string filterPswSql = GetPswFilterSql(password);
 
                 foreach (AcctInfoData acctInfoItem in publicDataList)
                 {
@@ -545,6 +545,16 @@ namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
                 throw exc;
             }
             return strSID;
+        }
+
+        /// <summary>
+        /// 密码过滤条件：a user with no stored password (empty or NULL FSID) matches only an empty
+        /// password.
+        /// </summary>
+        /// <param name="password">密码</param>
+        protected string GetPswFilterSql(string password)
+        {
+            return string.IsNullOrEmpty(password) ? " and (FSID = @FSID OR ISNULL(FSID, '') = '') " : " and FSID = @FSID ";
         }
 
         protected string BinaryToString(byte[] sourceByteArray)

@@ -95,7 +95,7 @@ namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
                 string strWhereUser = " and FName = @FName ";
                 // A row with an empty or NULL FSID, a user with no stored password, matches only an
                 // empty password.
-                string strWhereUserPwd = string.IsNullOrEmpty(password) ? string.Format(" and (FSID = @FSID OR ISNULL(FSID, '') = '') ") : " and FSID = @FSID ";
+                string strWhereUserPwd = GetPswFilterSql(password);
 
                 foreach (AcctInfoData item in acctDataList)
                 {
@@ -204,7 +204,7 @@ namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
 
                 object sID = GetSID(password);
                 string strWhereUser = " and FName = @FName ";
-                string strWhereUserPwd = string.IsNullOrEmpty(password) ? string.Format(" and (FSID = @FSID OR ISNULL(FSID, '') = '') ") : " and FSID = @FSID ";
+                string strWhereUserPwd = GetPswFilterSql(password);
 
                 foreach (string acctDBName in listDBName)
                 {
@@ -334,7 +334,7 @@ namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
 
                 object sID = GetSID(password);
                 string strWhereUser = " and FName = @FName ";
-                string strWhereUserPwd = string.IsNullOrEmpty(password) ? string.Format(" and (FSID = @FSID OR ISNULL(FSID, '') = '') ") : " and FSID = @FSID ";
+                string strWhereUserPwd = GetPswFilterSql(password);
 
                 foreach (AcctInfoData item in acctDataList)
                 {

@@ -69,7 +69,7 @@ namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
                 // empty password.
                 object sID = GetSID(password);
                 string strWhereUser = " and FName = @FName ";
-                string strWhereUserPwd = string.IsNullOrEmpty(password) ? string.Format(" and (FSID = @FSID OR ISNULL(FSID, '') = '') ") : " and FSID = @FSID ";
+                string strWhereUserPwd = GetPswFilterSql(password);
 
                 foreach (AcctInfoData item in acctDataList)
                 {
@@ -141,7 +141,7 @@ namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
 
                 object sID = GetSID(password);
                 string strWhereUser = " and FName = @FName ";
-                string strWhereUserPwd = string.IsNullOrEmpty(password) ? string.Format(" and (FSID = @FSID OR ISNULL(FSID, '') = '') ") : " and FSID = @FSID ";
+                string strWhereUserPwd = GetPswFilterSql(password);
 
                 foreach (UEAcctItemEntity item in listAcctInfor)
                 {
@@ -269,7 +269,7 @@ namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
 
                 object sID = GetSID(password);
                 string strWhereUser = " and FName = @FName ";
-                string strWhereUserPwd = string.IsNullOrEmpty(password) ? string.Format(" and (FSID = @FSID OR ISNULL(FSID, '') = '') ") : " and FSID = @FSID ";
+                string strWhereUserPwd = GetPswFilterSql(password);
 
                 foreach (AcctInfoData item in acctDataList)
                 {
