@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
 {
     /// <summary>
-    /// 账套信息访问接口【强制层3】
+    /// 账套信息访问接口
     /// </summary>
     public interface IAcctInfoData
     {

@@ -1,7 +1,7 @@
 namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
 {
     /// <summary>
-    /// 定制版账套信息访问类【强制层1】
+    /// 定制版账套信息访问类
     /// </summary>
     public class KISOEMAcctInfoData : Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI.BaseAcctInfoData, IAcctInfoData
     {
