@@ -504,19 +504,19 @@ namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
                 {
                     return true;
                 }
-                StringBuilder fNoumbers = new StringBuilder();
+                StringBuilder fIDs = new StringBuilder();
                 foreach (AcctInfoData item in sourceAcctInfoDataList)
                 {
-                    if (fNoumbers.ToString() == "")
+                    if (fIDs.ToString() == "")
                     {
-                        fNoumbers.Append("'" + EscapeSqlText(item.ID) + "'");
+                        fIDs.Append("'" + EscapeSqlText(item.ID) + "'");
                     }
                     else
                     {
-                        fNoumbers.Append(",'" + EscapeSqlText(item.ID) + "'");
+                        fIDs.Append(",'" + EscapeSqlText(item.ID) + "'");
                     }
                 }
-                string sqlString = string.Format(@"delete t_op_OpenUser where  FID in ({0})", fNoumbers.ToString());
+                string sqlString = string.Format(@"delete t_op_OpenUser where  FID in ({0})", fIDs.ToString());
                 SQLDBHelper help = new SQLDBHelper(GetPublicDBCnnString());
                 help.ExecuteSQL(sqlString);
                 isOk = true;

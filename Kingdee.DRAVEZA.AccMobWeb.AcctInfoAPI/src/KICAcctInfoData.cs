@@ -13,12 +13,12 @@ namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
     /// </summary>
     public class KICAcctInfoData : BaseAcctInfoData, IAcctInfoData
     {
-        private string m_prodcutId;
+        private string m_productId;
 
         public KICAcctInfoData(string productID)
             : base(productID)
         {
-            m_prodcutId = productID;
+            m_productId = productID;
         }
 
         /// <summary>
@@ -32,26 +32,26 @@ namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
             try
             {
                 string strWhereEdition = "";
-                string strIndustyType = "";
+                string strIndustryType = "";
                 // The product id picks the edition and industry filters. An id not listed here
                 // adds no filter, so every ledger in the table is returned.
-                switch (m_prodcutId)
+                switch (m_productId)
                 {
                     case "S1S003S001":
                         strWhereEdition = "and FEdition = " + "1";
-                        strIndustyType = "and FIndustryType = 0 ";
+                        strIndustryType = "and FIndustryType = 0 ";
                         break;
                     case "S1S003S002":
                         strWhereEdition = "and FEdition = " + "2";
-                        strIndustyType = "and FIndustryType = 0 ";
+                        strIndustryType = "and FIndustryType = 0 ";
                         break;
                     case "S1S003S003":
                         strWhereEdition = "and FEdition = " + "4";
-                        strIndustyType = "and FIndustryType = 0 ";
+                        strIndustryType = "and FIndustryType = 0 ";
                         break;
                     case "S1S003S004":
                         strWhereEdition = "and FEdition = " + "4";
-                        strIndustyType = "and FIndustryType = 1 ";
+                        strIndustryType = "and FIndustryType = 1 ";
                         break;
                     default:
                         break;
@@ -61,7 +61,7 @@ namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
                 SQLDBHelper sqlDBHelper = new SQLDBHelper(GetPublicDBCnnString());
                 // "WHERE 1=1" lets both filter fragments start with "and", even when either one is
                 // empty.
-                string strSQL = string.Format(@"SELECT * FROM t_ad_kdAccount_gl WHERE 1=1 {0} {1}", strWhereEdition, strIndustyType);
+                string strSQL = string.Format(@"SELECT * FROM t_ad_kdAccount_gl WHERE 1=1 {0} {1}", strWhereEdition, strIndustryType);
                 DataTable dt = sqlDBHelper.QueryToDataTable(strSQL);
                 AcctInfoData acctInfoData;
                 if (dt != null)
@@ -165,24 +165,24 @@ namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
             try
             {
                 string strWhereEdition = "";
-                string strIndustyType = "";
-                switch (m_prodcutId)
+                string strIndustryType = "";
+                switch (m_productId)
                 {
                     case "S1S003S001":
                         strWhereEdition = "and FEdition = " + "1";
-                        strIndustyType = "and FIndustryType = 0 ";
+                        strIndustryType = "and FIndustryType = 0 ";
                         break;
                     case "S1S003S002":
                         strWhereEdition = "and FEdition = " + "2";
-                        strIndustyType = "and FIndustryType = 0 ";
+                        strIndustryType = "and FIndustryType = 0 ";
                         break;
                     case "S1S003S003":
                         strWhereEdition = "and FEdition = " + "4";
-                        strIndustyType = "and FIndustryType = 0 ";
+                        strIndustryType = "and FIndustryType = 0 ";
                         break;
                     case "S1S003S004":
                         strWhereEdition = "and FEdition = " + "4";
-                        strIndustyType = "and FIndustryType = 1 ";
+                        strIndustryType = "and FIndustryType = 1 ";
                         break;
                     default:
                         break;
@@ -192,7 +192,7 @@ namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
                 SQLDBHelper sqlDBHelper = new SQLDBHelper(GetPublicDBCnnString());
                 // This uses the same edition and industry filter as GetAcctInfoList, so both
                 // methods check the same set of ledgers.
-                string strSQL = string.Format(@"SELECT * FROM t_ad_kdAccount_gl WHERE 1=1 {0} {1} ", strWhereEdition, strIndustyType);
+                string strSQL = string.Format(@"SELECT * FROM t_ad_kdAccount_gl WHERE 1=1 {0} {1} ", strWhereEdition, strIndustryType);
                 DataTable dt = sqlDBHelper.QueryToDataTable(strSQL);
                 if (dt != null)
                 {
@@ -276,24 +276,24 @@ namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
                 }
 
                 string strWhereEdition = "";
-                string strIndustyType = "";
-                switch (m_prodcutId)
+                string strIndustryType = "";
+                switch (m_productId)
                 {
                     case "S1S003S001":
                         strWhereEdition = "and FEdition = " + "1";
-                        strIndustyType = "and FIndustryType = 0 ";
+                        strIndustryType = "and FIndustryType = 0 ";
                         break;
                     case "S1S003S002":
                         strWhereEdition = "and FEdition = " + "2";
-                        strIndustyType = "and FIndustryType = 0 ";
+                        strIndustryType = "and FIndustryType = 0 ";
                         break;
                     case "S1S003S003":
                         strWhereEdition = "and FEdition = " + "4";
-                        strIndustyType = "and FIndustryType = 0 ";
+                        strIndustryType = "and FIndustryType = 0 ";
                         break;
                     case "S1S003S004":
                         strWhereEdition = "and FEdition = " + "4";
-                        strIndustyType = "and FIndustryType = 1 ";
+                        strIndustryType = "and FIndustryType = 1 ";
                         break;
                     default:
                         break;
@@ -305,7 +305,7 @@ namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
                 // doubled; the other queries bind parameters instead. Inside the subquery, the
                 // unqualified FAcctID belongs to t_op_OpenUser, so the a.FAcctID = FAcctID test
                 // compares the column with itself.
-                string strSQL = string.Format(@"SELECT * FROM t_ad_kdAccount_gl WHERE 1=1 {0} {1} and FacctID not in ( SELECT FacctID FROM t_op_OpenUser a where a.FAcctID = FAcctID AND a.FUserName = N'{2}' AND a.FOpenID = N'{3}') ", strWhereEdition, strIndustyType, EscapeSqlLiteral(userName), EscapeSqlLiteral(openID));
+                string strSQL = string.Format(@"SELECT * FROM t_ad_kdAccount_gl WHERE 1=1 {0} {1} and FacctID not in ( SELECT FacctID FROM t_op_OpenUser a where a.FAcctID = FAcctID AND a.FUserName = N'{2}' AND a.FOpenID = N'{3}') ", strWhereEdition, strIndustryType, EscapeSqlLiteral(userName), EscapeSqlLiteral(openID));
                 DataTable dt = sqlDBHelper.QueryToDataTable(strSQL);
                 AcctInfoData acctInfoData;
                 if (dt != null)

@@ -14,12 +14,12 @@ namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
     /// </summary>
     public class KISUEAcctInfoData : BaseAcctInfoData, IAcctInfoData
     {
-        private string m_prodcutId;
+        private string m_productId;
 
         public KISUEAcctInfoData(string productID)
             : base(productID)
         {
-            m_prodcutId = productID;
+            m_productId = productID;
         }
 
         public IList<AcctInfoData> GetAcctInfoList(string userName, string password)

@@ -8,7 +8,7 @@ namespace Kingdee.DRAVEZA.MobWeb.CoverInstallInitia {
         /// 安装时，初始化数据库文件
         /// 文件及内容不能随便更改
         /// </summary>
-        private const string ConverInstallInitiaDB_FILENAME = "WebAPI_InitiaDBData.sql";
+        private const string CoverInstallInitiaDB_FILENAME = "WebAPI_InitiaDBData.sql";
         /// <summary>
         /// 安装时初始化数据库日志文件
         /// </summary>
@@ -31,7 +31,7 @@ namespace Kingdee.DRAVEZA.MobWeb.CoverInstallInitia {
             }
 
             string sqlDir = baseDir + @"\SQL\";
-            String filePath = sqlDir + InstallInitia.ConverInstallInitiaDB_FILENAME;
+            String filePath = sqlDir + InstallInitia.CoverInstallInitiaDB_FILENAME;
 
             // A missing script is reported as a failure rather than thrown, so the installer logs
             // it.
