@@ -12,7 +12,7 @@ namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
         /// </summary>
         /// <param name="userName">用户名</param>
         /// <param name="password">密码</param>
-        IList<Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI.AcctInfoData> GetAcctInfoList(string userName, string password);
+        IList<AcctInfoData> GetAcctInfoList(string userName, string password);
 
         /// <summary>
         /// 获取账套信息(无OPENID)
@@ -21,7 +21,7 @@ namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
         /// <param name="userName"></param>
         /// <param name="password"></param>
         /// <returns></returns>
-        IList<Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI.AcctInfoData> GetAcctInfoListNoOpenID(string userName, string password, string openID);
+        IList<AcctInfoData> GetAcctInfoListNoOpenID(string userName, string password, string openID);
 
         /// <summary>
         /// 检查用户名及密码
@@ -36,7 +36,7 @@ namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
         /// </summary>
         /// <param name="openID"></param>
         /// <returns></returns>
-        IList<Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI.AcctInfoData> GetAcctInfoListByOpenID(string openID);
+        IList<AcctInfoData> GetAcctInfoListByOpenID(string openID);
 
         /// <summary>
         /// 更新账套信息（新增改动）
@@ -44,14 +44,14 @@ namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
         /// <param name="openID"></param>
         /// <param name="sourceAcctInfoDataList"></param>
         /// <returns></returns>
-        bool UpdateAcctInfoList(string openID, IList<Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI.AcctInfoData> sourceAcctInfoDataList);
+        bool UpdateAcctInfoList(string openID, IList<AcctInfoData> sourceAcctInfoDataList);
 
         /// <summary>
         /// 删除账套信息
         /// </summary>
         /// <param name="sourceAcctInfoDataList"></param>
         /// <returns></returns>
-        bool DeleteAcctInfoList(IList<Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI.AcctInfoData> sourceAcctInfoDataList);
+        bool DeleteAcctInfoList(IList<AcctInfoData> sourceAcctInfoDataList);
 
     }
 

@@ -38,19 +38,19 @@ namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
                 switch (m_productId)
                 {
                     case "S1S003S001":
-                        strWhereEdition = "and FEdition = " + "1";
+                        strWhereEdition = "and FEdition = 1";
                         strIndustryType = "and FIndustryType = 0 ";
                         break;
                     case "S1S003S002":
-                        strWhereEdition = "and FEdition = " + "2";
+                        strWhereEdition = "and FEdition = 2";
                         strIndustryType = "and FIndustryType = 0 ";
                         break;
                     case "S1S003S003":
-                        strWhereEdition = "and FEdition = " + "4";
+                        strWhereEdition = "and FEdition = 4";
                         strIndustryType = "and FIndustryType = 0 ";
                         break;
                     case "S1S003S004":
-                        strWhereEdition = "and FEdition = " + "4";
+                        strWhereEdition = "and FEdition = 4";
                         strIndustryType = "and FIndustryType = 1 ";
                         break;
                     default:
@@ -127,7 +127,7 @@ namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
 
                         cmd.CommandType = CommandType.Text;
                         cmd.Connection = conn;
-                        System.Data.SqlClient.SqlDataReader dataReader = cmd.ExecuteReader();
+                        SqlDataReader dataReader = cmd.ExecuteReader();
 
                         if (dataReader != null)
                         {
@@ -161,7 +161,6 @@ namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
         public bool CheckUserAndPassWord(string userName, string password)
         {
             bool ret = false;
-            IList<AcctInfoData> acctInfoDataList = new List<AcctInfoData>();
             try
             {
                 string strWhereEdition = "";
@@ -169,19 +168,19 @@ namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
                 switch (m_productId)
                 {
                     case "S1S003S001":
-                        strWhereEdition = "and FEdition = " + "1";
+                        strWhereEdition = "and FEdition = 1";
                         strIndustryType = "and FIndustryType = 0 ";
                         break;
                     case "S1S003S002":
-                        strWhereEdition = "and FEdition = " + "2";
+                        strWhereEdition = "and FEdition = 2";
                         strIndustryType = "and FIndustryType = 0 ";
                         break;
                     case "S1S003S003":
-                        strWhereEdition = "and FEdition = " + "4";
+                        strWhereEdition = "and FEdition = 4";
                         strIndustryType = "and FIndustryType = 0 ";
                         break;
                     case "S1S003S004":
-                        strWhereEdition = "and FEdition = " + "4";
+                        strWhereEdition = "and FEdition = 4";
                         strIndustryType = "and FIndustryType = 1 ";
                         break;
                     default:
@@ -234,7 +233,7 @@ namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
 
                         cmd.CommandType = CommandType.Text;
                         cmd.Connection = conn;
-                        System.Data.SqlClient.SqlDataReader dataReader = cmd.ExecuteReader();
+                        SqlDataReader dataReader = cmd.ExecuteReader();
 
                         if (dataReader != null)
                         {
@@ -280,19 +279,19 @@ namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
                 switch (m_productId)
                 {
                     case "S1S003S001":
-                        strWhereEdition = "and FEdition = " + "1";
+                        strWhereEdition = "and FEdition = 1";
                         strIndustryType = "and FIndustryType = 0 ";
                         break;
                     case "S1S003S002":
-                        strWhereEdition = "and FEdition = " + "2";
+                        strWhereEdition = "and FEdition = 2";
                         strIndustryType = "and FIndustryType = 0 ";
                         break;
                     case "S1S003S003":
-                        strWhereEdition = "and FEdition = " + "4";
+                        strWhereEdition = "and FEdition = 4";
                         strIndustryType = "and FIndustryType = 0 ";
                         break;
                     case "S1S003S004":
-                        strWhereEdition = "and FEdition = " + "4";
+                        strWhereEdition = "and FEdition = 4";
                         strIndustryType = "and FIndustryType = 1 ";
                         break;
                     default:
@@ -364,7 +363,7 @@ namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
 
                         cmd.CommandType = CommandType.Text;
                         cmd.Connection = conn;
-                        System.Data.SqlClient.SqlDataReader dataReader = cmd.ExecuteReader();
+                        SqlDataReader dataReader = cmd.ExecuteReader();
 
                         if (dataReader != null)
                         {

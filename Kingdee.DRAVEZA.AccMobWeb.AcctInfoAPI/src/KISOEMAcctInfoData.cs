@@ -3,7 +3,7 @@ namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
     /// <summary>
     /// 定制版账套信息访问类
     /// </summary>
-    public class KISOEMAcctInfoData : Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI.BaseAcctInfoData, IAcctInfoData
+    public class KISOEMAcctInfoData : BaseAcctInfoData, IAcctInfoData
     {
         /// <summary>
         /// 构造函数

@@ -130,7 +130,6 @@ namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
         public bool CheckUserAndPassWord(string userName, string password)
         {
             bool ret = false;
-            IList<AcctInfoData> acctInfoDataList = new List<AcctInfoData>();
             try
             {
                 List<UEAcctItemEntity> listAcctInfor = UEHelper.GetAcctInforList();

@@ -68,7 +68,7 @@ namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
         public static string GetBizAcctCnnStr(string acctDBName)
         {
             // A null acctDBName throws here, because Equals is called on it.
-            if (acctDBName.Equals(string.Empty) || acctDBName.Equals(string.Empty))
+            if (acctDBName.Equals(string.Empty))
             {
                 return "";
             }
@@ -119,7 +119,7 @@ namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
 
             if (m_AcctInforTable != null && m_AcctInforTable.Rows.Count > 0)
             {
-                foreach (System.Data.DataRow dr in m_AcctInforTable.Rows)
+                foreach (DataRow dr in m_AcctInforTable.Rows)
                 {
                     connStr = dr["FConnectString"] is DBNull ? "" : dr["FConnectString"].ToString().Replace("Provider=SQLOLEDB.1;", "");
                     connStr = GetValidCnnStr(connStr, "master");    //连接字符串转变成连接Master库的字符串
@@ -199,13 +199,11 @@ namespace Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI
                 FillAcctsTable();
             }
 
-            UEAcctItemEntity acctItem = null;
             // FillAcctsTable either leaves the table non-null or throws. An empty table gives an
             // empty list.
             foreach (DataRow drItem in m_AcctInforTable.Rows)
             {
-                acctItem = InitiaAccountItem(drItem);
-                listAcctInfor.Add(acctItem);
+                listAcctInfor.Add(InitiaAccountItem(drItem));
             }
             return listAcctInfor;
         }

@@ -2,6 +2,7 @@ using System;
 using System.Configuration;
 using System.IO;
 using System.Net;
+using System.Reflection;
 using System.Text;
 using Kingdee.DRAVEZA.AccMobWeb.AcctInfoAPI;
 using Kingdee.DRAVEZA.MobWeb.APIBaseLibrary;
@@ -61,8 +62,8 @@ namespace Kingdee.DRAVEZA.MobWeb.ApiHost
         {
             string[] parts = path.Trim('/').Split('/');
             Type controllerType = parts.Length == 2 ? typeof(AcctInfoController).Assembly.GetType(typeof(AcctInfoController).Namespace + "." + parts[0] + "Controller", false, true) : null;
-            System.Reflection.MethodInfo method = controllerType == null || !typeof(BaseController).IsAssignableFrom(controllerType) ? null
-                : controllerType.GetMethod(parts[1], System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.IgnoreCase, null, Type.EmptyTypes, null);
+            MethodInfo method = controllerType == null || !typeof(BaseController).IsAssignableFrom(controllerType) ? null
+                : controllerType.GetMethod(parts[1], BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase, null, Type.EmptyTypes, null);
             if (method == null || method.ReturnType != typeof(ResponseJSon))
             {
                 statusCode = 404;

@@ -20,7 +20,7 @@ namespace Kingdee.DRAVEZA.MobWeb.BizHelper
         /// A single COM ledger manager created at type load and shared by all callers; type
         /// initialization fails if the class is not registered.
         /// </summary>
-        public static LanvoVan.AcctMgr ACCTMGR = (AcctMgr)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("AAD2FA37-EBB8-46A4-BEF7-BB7E76B68A97")));//账套管理器对象
+        public static AcctMgr ACCTMGR = (AcctMgr)Activator.CreateInstance(Type.GetTypeFromCLSID(typeof(AcctMgrClass).GUID));//账套管理器对象
         private static DataTable m_AcctInforTable;                  //账套信息集合（DataTable结构）
         #endregion
 
@@ -80,7 +80,7 @@ namespace Kingdee.DRAVEZA.MobWeb.BizHelper
         {
             // acctDBName is dereferenced before any check, so a null name throws here rather than
             // returning an empty string; only an empty name returns early.
-            if (acctDBName.Equals(string.Empty) || acctDBName.Equals(string.Empty))
+            if (acctDBName.Equals(string.Empty))
                 return "";
             string cnnstr = "";
             string errMsg = "";
@@ -223,18 +223,15 @@ namespace Kingdee.DRAVEZA.MobWeb.BizHelper
         {
             errMsg = "";
             List<UEAcctItemEntity> AcctInforAcctItemList = new List<UEAcctItemEntity >();
-            UEAcctItemEntity acctItem;
             if (m_AcctInforTable == null)
             {
                 FillAcctsTable(out errMsg);
             }
             if (m_AcctInforTable == null)
                 return AcctInforAcctItemList;
-            acctItem = null;
             foreach (DataRow rowItem in m_AcctInforTable.Rows)
             {
-                acctItem =UEHelper.InitiaAccountItem(rowItem);
-                AcctInforAcctItemList.Add(acctItem);
+                AcctInforAcctItemList.Add(InitiaAccountItem(rowItem));
             }
             return AcctInforAcctItemList;
         }
